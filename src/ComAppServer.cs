@@ -81,7 +81,7 @@ namespace AppServerBridge
         /// ProgramLogin must have run once first. The contract requires a session, and a new
         /// channel starts a new one, so the login has to be repeated. Only a result of 1 throws. A
         /// connection failure during login returns 0, so it passes through here, and the retried
-        /// call that follows raises its own exception.
+        /// call or the report that follows raises its own exception.
         /// </summary>
         private void InicializaServer()
         {
@@ -103,8 +103,10 @@ namespace AppServerBridge
             g_valueA = valueA;
             g_valueB = valueB;
 
-            // Replaces the channel reference. Every later call, including retries, uses the
-            // channel created here.
+            // Replaces the channel reference, aborting the old channel. Every later call,
+            // including retries, uses the channel created here.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
         }
 
@@ -133,7 +135,7 @@ namespace AppServerBridge
             object _result;
 
             // FaultException derives from CommunicationException, so its catch must stay first.
-            // Otherwise server faults would be treated as dropped connections and retried.
+            // Otherwise server faults would be treated as dropped connections.
             try
             {
                 _result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -151,34 +153,18 @@ namespace AppServerBridge
             {
                 throw (new COMException(_fexcep.Message));
             }
-            catch(CommunicationException)
+            catch(CommunicationException _cexcep)
             {
-                // Retries exactly once after a reconnect. The retry runs outside the try, so any
-                // exception it raises reaches the caller without being wrapped in a COMException.
+                // Reconnects, but does not send the delta again: the server may already have
+                // applied it before the connection dropped.
                 InicializaServer();
-                _result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (_result == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return _result;
-                }
+                throw (new COMException(_cexcep.GetType().FullName + Message));
             }
-            catch(TimeoutException )
+            catch(TimeoutException _eTimeout)
             {
-                // A timeout is treated like a dropped connection here: reconnect, then retry once.
+                // A timeout is treated like a dropped connection here: reconnect, then report it.
                 InicializaServer();
-                _result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (_result == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return _result;
-                }
+                throw (new COMException(_eTimeout.GetType().FullName + Message));
             }  
             catch (Exception _excep)
             {
@@ -639,27 +625,18 @@ namespace AppServerBridge
             {
                 throw (new COMException(fexcep.Message));
             }
-            catch (CommunicationException)
+            catch (CommunicationException _cexcep)
             {
-                // Reconnects and runs the statement once more. If the first attempt reached the
-                // server before the connection dropped, the statement may run twice.
+                // Reconnects, but does not run the statement again: the first attempt may have
+                // reached the server before the connection dropped.
                 InicializaServer();
-                object[] pArrEmp = (object[])pDataIN;
-                object[] pArrDataOUT;
-                Int32 iRetono = com.EjecutarSQL(pArrEmp, out pArrDataOUT, out pStError);
-                pDataOUT = pArrDataOUT;
-                return iRetono;
+                throw (new COMException(_cexcep.GetType().FullName + "  " + Message));
             }
-            catch (TimeoutException)
+            catch (TimeoutException _eTimeout)
             {
-                // A timeout is also retried after a reconnect, with the same risk of running the
-                // statement twice.
+                // A timeout is also reported after a reconnect, for the same reason.
                 InicializaServer();
-                object[] pArrEmp = (object[])pDataIN;
-                object[] pArrDataOUT;
-                Int32 iRetono = com.EjecutarSQL(pArrEmp, out pArrDataOUT, out pStError);
-                pDataOUT = pArrDataOUT;
-                return iRetono;
+                throw (new COMException(_eTimeout.GetType().FullName + "  " + Message));
             }
             catch (Exception _excep)
             {

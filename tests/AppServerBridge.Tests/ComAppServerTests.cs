@@ -1,8 +1,11 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
 using AppServerBridge;
 using AppServerStub;
 using Xunit;
@@ -47,6 +50,40 @@ namespace AppServerBridge.Tests
         {
             host.Close();
             host = AppServerService.Open(port);
+        }
+
+        /// <summary>
+        /// Slows each line that the stand-in prints before it runs a call.
+        /// </summary>
+        private class SlowLog : StringWriter
+        {
+            public override void WriteLine(string value)
+            {
+                base.WriteLine(value);
+                Thread.Sleep(2000);
+            }
+        }
+
+        /// <summary>
+        /// Runs a call that times out on the client after one second, while the server takes two
+        /// and then runs it all the same. Returns what the server printed meanwhile.
+        /// </summary>
+        private string TimedOut(Action call)
+        {
+            object channel = typeof(ComAppServer).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
+            ((IContextChannel)channel).OperationTimeout = TimeSpan.FromSeconds(1);
+            TextWriter console = Console.Out;
+            SlowLog log = new SlowLog();
+            Console.SetOut(log);
+            try
+            {
+                Assert.Contains(Inactivity, Assert.Throws<COMException>(() => call()).Message);
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return log.ToString();
         }
 
         [Fact]
@@ -96,6 +133,10 @@ namespace AppServerBridge.Tests
 
             Assert.Equal(new byte[] { 9 }, server.AS_RowRequest(provider, new byte[] { 9 }, 0, ref ownerData));
             Assert.Equal(1, server.AS_DataRequest(provider, DBNull.Value));
+
+            // A delta that the server applied after the client gave up is not sent again.
+            TimedOut(() => server.AS_ApplyUpdates(provider, new byte[] { 4 }, 0, out errorCount, ref ownerData));
+            Assert.Equal(3, server.AS_GetParams(provider, ref ownerData));
         }
 
         [Fact]
@@ -125,7 +166,7 @@ namespace AppServerBridge.Tests
         }
 
         [Fact]
-        public void EjecutarSQL_ReconnectsAndLogsInAgainAfterARestart()
+        public void EjecutarSQL_ReconnectsAndLogsInAgainButDoesNotRunTheStatementTwice()
         {
             LogIn();
             object data;
@@ -136,8 +177,12 @@ namespace AppServerBridge.Tests
             Assert.Equal(new object[] { "SELECT 1" }, (object[])data);
 
             RestartHost();
+            Assert.Contains(Inactivity, Assert.Throws<COMException>(() => server.EjecutarSQL(new object[] { "SELECT 2" }, out data, out error)).Message);
             Assert.Equal(0, server.EjecutarSQL(new object[] { "SELECT 2" }, out data, out error));
             Assert.Equal(new object[] { "SELECT 2" }, (object[])data);
+
+            string log = TimedOut(() => server.EjecutarSQL(new object[] { "INSERT 3" }, out data, out error));
+            Assert.Single(log.Split('\n'), line => line.StartsWith("EjecutarSQL INSERT 3"));
         }
 
         [Fact]
