@@ -66,8 +66,8 @@ namespace AppServerBridge
         /// <summary>
         /// Holds the address and port so that InicializaServer can rebuild the channel.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_address;
+        private string g_port;
 
         #endregion
         #region Constructor 
@@ -85,7 +85,7 @@ namespace AppServerBridge
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_address, g_port);
             if (ProgramLogin(g_data_in,out g_data_out, out g_Txterror) == 1) 
             {
                 throw new COMException(g_Txterror);
@@ -100,8 +100,8 @@ namespace AppServerBridge
         /// <param name="valueB">Puerto del servidor</param>
         public void Set_Appserver(string valueA,string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_address = valueA;
+            g_port = valueB;
 
             // Replaces the channel reference, aborting the old channel. Every later call,
             // including retries, uses the channel created here.
