@@ -615,11 +615,11 @@ namespace AppServerBridge
             try
             {
                 // The input must be an object array. A cast failure ends in the general catch.
-                object[] pArrEmp = (object[])pDataIN;
+                object[] pArr = (object[])pDataIN;
                 object[] pArrDataOUT;
-                Int32 iRetono = com.EjecutarSQL(pArrEmp, out pArrDataOUT, out pStError);
+                Int32 iRetorno = com.EjecutarSQL(pArr, out pArrDataOUT, out pStError);
                 pDataOUT = pArrDataOUT;
-                return iRetono;
+                return iRetorno;
             }
             catch (FaultException fexcep)
             {
