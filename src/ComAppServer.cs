@@ -190,7 +190,7 @@ namespace AppServerBridge
 
             // The contract takes an object array. A scalar is wrapped, for example Params = 5 is
             // sent as { 5 }. An existing array is passed through unchanged.
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 pArr = (object[])Params;
             else
             {
@@ -561,8 +561,7 @@ namespace AppServerBridge
             {
                 // The server's integer result is returned unchanged.
                 object[] pArr = (object[])pDataIN;
-                Int32 iVuelta = com.GenerarRMT(pArr);
-                return iVuelta;
+                return com.GenerarRMT(pArr);
             }
             catch (FaultException fexcep)
             {
